@@ -89,7 +89,7 @@ namespace TableEditor
                                 {
                                     if ((string) dr["Name"] == sTable)
                                     {
-                                        sQueryTable = (string) dr["QueryTable"];
+                                        sQueryTable = "\"" + ((string) dr["QueryTable"]).Replace("\"", "\"\"") + "\"";
                                         sTable = (string) dr["InternalName"];
                                     }
                                 }
@@ -107,6 +107,10 @@ namespace TableEditor
                                         query = vault.Query(sTable);
 
                                         vValues = query.GetValues(new string[0], new string[0], new string[0], false, new string[0], out vFields);
+                                    }
+                                    else
+                                    {
+                                        throw;
                                     }
                                 }
 
