@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head>
+    <meta charset="utf-8" />
     <title>Table Editor</title>
     <style>
         .button, .buttonSelected { display: inline-block; padding: 4px 12px; border: 1px solid #888; text-decoration: none; color: black; background: #eee; }
@@ -42,6 +43,13 @@
             {
                 grid.rows[i].cells[j].setAttribute("data-old", grid.rows[i].cells[j].textContent);
                 grid.rows[i].cells[j].contentEditable = true;
+                grid.rows[i].cells[j].onfocus = function ()
+                {
+                    if (this.textContent == "\u00a0")
+                    {
+                        this.textContent = "";
+                    }
+                };
             }
         }
 
