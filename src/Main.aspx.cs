@@ -78,8 +78,8 @@ namespace TableEditor
                             {
                                 Array vFields = null, vValues = null;
 
-                                var tbl = (BCSTable)null;
-                                var query = (BCSQuery)null;
+                                BCSTable tbl = null;
+                                BCSQuery query = null;
 
                                 string sQueryTable = null;
 
