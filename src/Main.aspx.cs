@@ -83,7 +83,7 @@ namespace TableEditor
 
                                 string sQueryTable = null;
 
-                                var sChanged = false;
+                                var bChanged = false;
 
                                 foreach (DataRow dr in myDT.Rows)
                                 {
@@ -118,12 +118,12 @@ namespace TableEditor
 
                                 myDTData.Columns.Add("#");
 
-                                var vFields2 = new string[vFields.GetLength(1)];
+                                var vFieldNames = new string[vFields.GetLength(1)];
 
                                 for (var i = 0; i < vFields.GetLength(1); i++)
                                 {
                                     myDTData.Columns.Add((string)vFields.GetValue(0, i));
-                                    vFields2[i] = (string) vFields.GetValue(0, i);
+                                    vFieldNames[i] = (string) vFields.GetValue(0, i);
                                 }
 
                                 if (Request.Form["Updates"] != null && Request.Form["Updates"] != "")
@@ -141,7 +141,7 @@ namespace TableEditor
                                         {
                                             if (tbl != null)
                                             {
-                                                tbl.DeleteValues(vFields2, vDel.Cast<object>());
+                                                tbl.DeleteValues(vFieldNames, vDel.Cast<object>());
                                             }
                                             else
                                             {
@@ -155,14 +155,14 @@ namespace TableEditor
                                                 vault.ExecSQL("$$" + query.Name, delSQL, null);
                                             }
 
-                                            sChanged = true;
+                                            bChanged = true;
                                         }
 
                                         if (vUpdate[1] != "")
                                         {
                                             if (tbl != null)
                                             {
-                                                tbl.AddValues(vFields2, vIns.Cast<object>());
+                                                tbl.AddValues(vFieldNames, vIns.Cast<object>());
                                             }
                                             else
                                             {
@@ -179,12 +179,12 @@ namespace TableEditor
 
                                             }
 
-                                            sChanged = true;
+                                            bChanged = true;
                                         }
                                     }
                                 }
 
-                                if (sChanged)
+                                if (bChanged)
                                 {
                                     if (tbl != null)
                                     {
